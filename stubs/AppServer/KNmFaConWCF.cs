@@ -89,6 +89,10 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Provider(ProviderName);
+            if (CommandText == null)
+            {
+                throw new FaultException("El texto del comando es nulo");
+            }
             RecsOut = Params.Length;
             return ProviderName + " " + CommandText + " [" + string.Join(",", Params) + "] " + OwnerData;
         }
