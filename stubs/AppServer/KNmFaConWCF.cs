@@ -67,16 +67,15 @@ namespace AppServer
         }
 
         /// <summary>
-        /// Names the provider for AS_GetProviderNames and returns the session's user.
+        /// Checks the login and names the provider for AS_GetProviderNames.
         /// </summary>
-        string Provider(string ProviderName)
+        void Provider(string ProviderName)
         {
-            string loggedUser = LoggedUser();
+            LoggedUser();
             if (!providers.Contains(ProviderName))
             {
                 providers.Add(ProviderName);
             }
-            return loggedUser;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
