@@ -33,8 +33,8 @@ namespace AppServer
 
         static void Main(string[] args)
         {
-            Start(int.Parse(args[0]), args.Skip(1));
-            Console.WriteLine("AppServer listening at net.tcp://127.0.0.1:" + args[0] + "/KNmFaConWCF");
+            ServiceHost host = Start(int.Parse(args[0]), args.Skip(1));
+            Console.WriteLine("AppServer listening at " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
