@@ -30,11 +30,12 @@ namespace KactusComBridge
 
         #region Servidor
         /// <summary>
-        /// Last login input and the connection values, kept so InicializaServer can rebuild the
-        /// session without the client's help.
+        /// Last login input, the last company assigned and the connection values, kept so
+        /// InicializaServer can rebuild the session without the client's help.
         /// </summary>
         object g_data_in;
         object g_data_out;
+        object g_empresa_in;
         string g_Txterror;
         string g_valueA;
         string g_valueB;
@@ -49,9 +50,10 @@ namespace KactusComBridge
 
         /// <summary>
         /// Rebuilds the channel from the saved connection values, then replays the last
-        /// ProgramLogin input on it. The service contract requires a session, so a new channel
-        /// starts logged out and the login must come before the retried call. It must run only
-        /// after Set_Appserver and ProgramLogin have each been called once.
+        /// ProgramLogin input and the last AsignaEmpresa input on it. The service contract requires
+        /// a session, so a new channel starts logged out and without a company, and both must
+        /// come before the retried call. It must run only after Set_Appserver and ProgramLogin
+        /// have each been called once.
         /// </summary>
         private void InicializaServer()
         {
@@ -62,6 +64,10 @@ namespace KactusComBridge
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
+            }
+            if (g_empresa_in != null)
+            {
+                AsignaEmpresa(g_empresa_in);
             }
         }
 
@@ -563,7 +569,8 @@ namespace KactusComBridge
         }
 
         /// <summary>
-        /// pDataIN must be an object[]. Not retried.
+        /// pDataIN must be an object[]. Not retried. Once the service accepts it, it is saved so
+        /// InicializaServer can assign the company again on a new session.
         /// </summary>
         public void AsignaEmpresa(object pDataIN)
         {
@@ -571,6 +578,7 @@ namespace KactusComBridge
             {
                 object[] array = (object[])pDataIN;
                 com.AsignaEmpresa(array);
+                g_empresa_in = pDataIN;
             }
             catch (FaultException ex)
             {
@@ -592,7 +600,7 @@ namespace KactusComBridge
 
         /// <summary>
         /// Retried once after re-login on a lost connection or timeout. The re-login replays the
-        /// last login only, not the company set through AsignaEmpresa.
+        /// last login and the company set through AsignaEmpresa.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {

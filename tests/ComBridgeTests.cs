@@ -140,7 +140,7 @@ namespace KactusComBridge.Tests
         }
 
         [Fact]
-        public void EjecutarSQL_AfterTheSessionWasLost_LogsInAgainAndRetriesWithoutTheCompany()
+        public void EjecutarSQL_AfterTheSessionWasLost_LogsInAgainAndRetriesUnderTheSameCompany()
         {
             ComBridge bridge = LogIn();
             bridge.AsignaEmpresa(new object[] { "EMP01" });
@@ -148,7 +148,7 @@ namespace KactusComBridge.Tests
             object output;
             string error;
             Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT 1" }, out output, out error));
-            Assert.Equal(new object[] { "ana", null, "SELECT 1" }, (object[])output);
+            Assert.Equal(new object[] { "ana", "EMP01", "SELECT 1" }, (object[])output);
         }
 
         [Fact]
