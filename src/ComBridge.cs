@@ -75,8 +75,13 @@ namespace KactusComBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // Replaces the channel, then aborts the previous one, which may be faulted or lost.
+            IKNmFaConWCF previous = com;
             com = new ServiceWrapper<IKNmFaConWCF>(valueA, valueB).Channel;
+            if (previous != null)
+            {
+                ((IClientChannel)previous).Abort();
+            }
         }
 
         #endregion Servidor
