@@ -59,9 +59,10 @@ namespace KactusComBridge
         {
             Set_Appserver(g_valueA, g_valueB);
             // A return of 1 means the service refused the login and g_Txterror holds its text. If
-            // this login itself hits a communication failure or timeout, ProgramLogin returns 0,
-            // so no exception is thrown here and the retry that follows runs on the new channel.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // this login itself hits a communication failure or timeout, ProgramLogin returns 0
+            // with g_data_out = 0 and the failure's text in g_Txterror, so that is thrown too
+            // instead of retrying on a channel that is not logged in.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
