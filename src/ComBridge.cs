@@ -122,16 +122,16 @@ namespace KactusComBridge
         {
             try
             {
-                object var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull.Value, which reaches the COM client as a
                 // null variant.
-                if (var == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return var;
+                    return result;
                 }
             }
             catch (FaultException ex)
@@ -141,27 +141,27 @@ namespace KactusComBridge
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return var;
+                    return result;
                 }
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return var;
+                    return result;
                 }
             }
             catch (Exception ex)
@@ -198,11 +198,11 @@ namespace KactusComBridge
             }
             try
             {
-                object var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
                 // The array the service returns by ref is not copied back. The caller always
                 // receives "" in Params after a successful call.
                 Params = "";
-                return var;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -211,16 +211,16 @@ namespace KactusComBridge
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
                 Params = "";
-                return var;
+                return result;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
                 Params = "";
-                return var;
+                return result;
             }
             catch (Exception ex)
             {
@@ -235,19 +235,19 @@ namespace KactusComBridge
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] _object;
+            object[] array;
             if (!(Data is DBNull))
             {
-                _object = (object[])Data;
+                array = (object[])Data;
             }
             else
             {
-                _object = new object[1];
-                _object[0] = "";
+                array = new object[1];
+                array[0] = "";
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, _object);
+                return com.AS_DataRequest(ProviderName, array);
             }
             catch (FaultException ex)
             {
@@ -258,7 +258,7 @@ namespace KactusComBridge
                 // Only a lost connection is retried here. A timeout is reported with the
                 // session-expired text.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, _object);
+                return com.AS_DataRequest(ProviderName, array);
             }
             catch (System.TimeoutException ex)
             {
@@ -385,9 +385,9 @@ namespace KactusComBridge
             try
             {
                 g_data_in = p_data_in;
-                object[] ob = (object[])p_data_in;
+                object[] array = (object[])p_data_in;
                 object[] output;
-                int Ret_Value = com.ProgramLogin(ob, out output, out p_txtError);
+                int Ret_Value = com.ProgramLogin(array, out output, out p_txtError);
                 p_data_out = output;
                 return Ret_Value;
             }
