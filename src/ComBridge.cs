@@ -26,7 +26,7 @@ namespace KactusComBridge
         /// User-facing session-expired text. Several catches append it after the exception type
         /// name instead of the original message.
         /// </summary>
-        String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        String SessionExpiredMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region Servidor
         /// <summary>
@@ -262,7 +262,7 @@ namespace KactusComBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -288,7 +288,7 @@ namespace KactusComBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -314,7 +314,7 @@ namespace KactusComBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -340,7 +340,7 @@ namespace KactusComBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -368,7 +368,7 @@ namespace KactusComBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -446,11 +446,11 @@ namespace KactusComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -474,11 +474,11 @@ namespace KactusComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -502,11 +502,11 @@ namespace KactusComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -533,11 +533,11 @@ namespace KactusComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -562,11 +562,11 @@ namespace KactusComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -592,11 +592,11 @@ namespace KactusComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
