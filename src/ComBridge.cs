@@ -187,7 +187,7 @@ namespace KactusComBridge
                 Params = "";
             }
             object[] array;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 array = Params as object[];
             }
