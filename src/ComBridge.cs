@@ -553,8 +553,7 @@ namespace KactusComBridge
             try
             {
                 object[] array = (object[])pDataIN;
-                int Ret_Value = com.GenerarRMT(array);
-                return Ret_Value;
+                return com.GenerarRMT(array);
             }
             catch (FaultException ex)
             {
