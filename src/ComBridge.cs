@@ -109,7 +109,7 @@ namespace KactusComBridge
         }
 
 
-        #endregion Set_Appserver COM;
+        #endregion Set_Appserver COM
 
         /// <summary>
         /// Forwards to the service. FaultException must be caught before CommunicationException

@@ -11,7 +11,7 @@ namespace KactusComBridge.ServiceReference
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://kactus", ConfigurationName="ServiceReference.IKNmFaConWCF", SessionMode=System.ServiceModel.SessionMode.Required)]
     public interface IKNmFaConWCF
     {
-        # region Wraped
+        #region Wrapped
 
         /// <summary>
         /// ServiceKnownType(object[]) lets arrays travel inside object-typed parameters and
@@ -50,7 +50,7 @@ namespace KactusComBridge.ServiceReference
         [OperationContract(Action = "http://kactus/IKNmFaConWCF/AS_Execute", ReplyAction = "http://kactus/IKNmFaConWCF/AS_ExecuteResponse")]
         [ServiceKnownType(typeof(object[]))]
         void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
-        #endregion Wraped
+        #endregion Wrapped
 
         /// <summary>
         /// Return 1 signals a refused login, as InicializaServer checks. pStError carries the
